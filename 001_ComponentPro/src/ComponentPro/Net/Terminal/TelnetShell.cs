@@ -1,0 +1,27 @@
+#region Using Directives
+
+using ComponentPro.IO;
+using System.Threading;
+using ComponentPro.ComponentModel.Resources;
+using ComponentPro.Net.Shared.Resources;
+using ComponentPro.Net.Terminal;
+
+#endregion
+
+
+namespace ComponentPro.Net.Terminal
+{
+    /// <summary>
+    /// Interactive shell for a Telnet session; the connection is wrapped in a terminal channel
+    /// before reaching the base shell.
+    /// </summary>
+    internal class TelnetShell : TerminalShell
+    {
+        internal TelnetShell(c_Y connection, TelnetClient client)
+            : base(new c_DSA(connection, client), client)
+        {
+            // The shell takes its timeout from the client.
+            Timeout = client.Timeout;
+        }
+    }
+}
