@@ -1,5 +1,7 @@
 using System;
 
+[assembly: System.Reflection.AssemblyVersion(ComponentPro.VersionInfo.Version)]
+
 namespace ComponentPro
 {
 	/// <summary>
