@@ -46,29 +46,10 @@ namespace ComponentPro.Net.Terminal
 		public Cursor CursorText { get; set; } = Cursors.IBeam;
 		public Cursor CursorMouse { get; set; } = Cursors.Arrow;
 
-		public WebProxyEx Proxy
-		{
-			get => _client.Proxy;
-			set => _client.Proxy = value;
-		}
-
-		public int Timeout
-		{
-			get => _client.Timeout;
-			set => _client.Timeout = value;
-		}
-
-		public string TerminalName
-		{
-			get => _client.TerminalName;
-			set => _client.TerminalName = value;
-		}
-
-		public bool AutoWrap
-		{
-			get => Screen.AutoWrap;
-			set => Screen.AutoWrap = value;
-		}
+		public WebProxyEx Proxy { get => _client.Proxy; set => _client.Proxy = value; }
+		public int Timeout { get => _client.Timeout; set => _client.Timeout = value; }
+		public string TerminalName { get => _client.TerminalName; set => _client.TerminalName = value; }
+		public bool AutoWrap { get => Screen.AutoWrap; set => Screen.AutoWrap = value; }
 
 		public TelnetTerminalControl()
 		{
@@ -132,6 +113,8 @@ namespace ComponentPro.Net.Terminal
 			_shell = null;
 			_client.Close();
 			StateChanged?.Invoke(this, new ShellSessionStateChangedEventArgs(ShellSessionState.Stop));
+			// Shows what the handlers wrote.
+			Invalidate();
 		}
 
 		private void OnData(byte[] data, int count)
@@ -342,15 +325,7 @@ namespace ComponentPro.Net.Terminal
 					_ => ScreenshotFileFormat.ANSI
 				};
 			}
-			ImageFormat image = format switch
-			{
-				ScreenshotFileFormat.BMP => ImageFormat.Bmp,
-				ScreenshotFileFormat.GIF => ImageFormat.Gif,
-				ScreenshotFileFormat.JPEG => ImageFormat.Jpeg,
-				ScreenshotFileFormat.PNG => ImageFormat.Png,
-				ScreenshotFileFormat.TIFF => ImageFormat.Tiff,
-				_ => null
-			};
+			ImageFormat image = new[] { null, ImageFormat.Bmp, ImageFormat.Gif, null, ImageFormat.Jpeg, ImageFormat.Png, ImageFormat.Tiff, null }[(int)format];
 			if (image != null)
 			{
 				Size cell = Cell;
@@ -371,7 +346,7 @@ namespace ComponentPro.Net.Terminal
 				for (int x = 0, last = -1; x < Screen.Columns; x++)
 				{
 					TerminalCell c = Screen[x, y];
-					if (c.Attr != last || x == 0)
+					if (c.Attr != last)
 					{
 						var (fore, back) = Colors(c.Attr);
 						int f = (c.Attr & 31) - 1, b = (c.Attr >> 5 & 31) - 1;

@@ -34,11 +34,7 @@ namespace ComponentPro.Net.Terminal
 		public TerminalCell this[int x, int y] => _lines[y][x];
 
 		// The setting; ESC [ ? 7 h/l changes the mode until Reset.
-		public bool AutoWrap
-		{
-			get => _autoWrap;
-			set => _wrap = _autoWrap = value;
-		}
+		public bool AutoWrap { get => _autoWrap; set => _wrap = _autoWrap = value; }
 
 		public TerminalScreen(int columns, int rows)
 		{
