@@ -188,9 +188,13 @@ namespace ComponentPro.Net.Terminal
 					if (cursor && CursorStyles == TerminalCursorStyles.Block)
 						(fore, back) = (back, NormalCursorColorIndex);
 					var r = new Rectangle(x * cell.Width, y * cell.Height, cell.Width, cell.Height);
-					using (var brush = new SolidBrush(Palette[back]))
+					// g.Clear has painted the default background already.
+					if (back != BackColorIndex)
 					{
-						g.FillRectangle(brush, r);
+						using (var brush = new SolidBrush(Palette[back]))
+						{
+							g.FillRectangle(brush, r);
+						}
 					}
 					if (c.Char > ' ')
 						TextRenderer.DrawText(g, c.Char.ToString(), Font, r.Location, Palette[fore], TextFormatFlags.NoPadding);
