@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using ComponentPro.Net;
@@ -92,7 +94,7 @@ public class ProgramTests
 	[Fact]
 	public void LoginDialogWritesFields()
 	{
-		var info = new LoginInfo { Server = "a", Port = 23, ProxyServer = "", ProxyPort = 1080, ProxyUser = "", ProxyPassword = "", ProxyDomain = "" };
+		var info = new LoginInfo { ProxyPort = 1080 };
 		using (var login = new Login(info))
 		{
 			login.Show();
@@ -102,5 +104,26 @@ public class ProgramTests
 			Click(login, "OK");
 		}
 		Assert.Equal(("host", 2323, ProxyType.Socks5, 1080), (info.Server, info.Port, info.ProxyType, info.ProxyPort));
+	}
+
+	[Fact]
+	public void ClosingWhileConnectedEndsRecording()
+	{
+		Clear();
+		var listener = ConnectionTests.Listen();
+		var login = LoginInfo.LoadConfig();
+		(login.Server, login.Port) = ("127.0.0.1", ConnectionTests.Port(listener));
+		login.SaveConfig();
+		var main = new Main();
+		main.Show();
+		typeof(Main).GetMethod("Connect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+		var peer = listener.AcceptTcpClient();
+		// Connect hides the close button until it completes.
+		ControlTests.Pump(() => main.ControlBox);
+		var file = new MemoryStream();
+		Terminal(main).StartRecording(new StreamWriter(file));
+		main.Close();
+		Assert.False(file.CanWrite);
+		System.GC.KeepAlive(peer);
 	}
 }

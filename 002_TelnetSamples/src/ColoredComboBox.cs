@@ -62,12 +62,14 @@ namespace TelnetSamples
 			Color color = o.Value;
 
 			// draw color box and label
-			g.FillRectangle(new SolidBrush(color), e.Bounds.X + ItemMargin, e.Bounds.Y + ItemMargin, e.Bounds.Width / ItemBoxWidth - 2 * ItemMargin, e.Bounds.Height - 2 * ItemMargin);
+			using (SolidBrush brush = new SolidBrush(color))
+				g.FillRectangle(brush, e.Bounds.X + ItemMargin, e.Bounds.Y + ItemMargin, e.Bounds.Width / ItemBoxWidth - 2 * ItemMargin, e.Bounds.Height - 2 * ItemMargin);
 			// The swatch takes a third of the item width less margins, so a width of 120 gives 40
 			// - 4 = 36 pixels.
 			g.DrawRectangle(Pens.Black, e.Bounds.X + ItemMargin, e.Bounds.Y + ItemMargin, e.Bounds.Width / ItemBoxWidth - 2 * ItemMargin, e.Bounds.Height - 2 * ItemMargin);
 			// The label starts 10 pixels past the third, at 50 when the width is 120.
-			g.DrawString(text, e.Font, new SolidBrush(ForeColor), e.Bounds.Width / ItemBoxWidth + 5 * ItemMargin, e.Bounds.Y);
+			using (SolidBrush brush = new SolidBrush(ForeColor))
+				g.DrawString(text, e.Font, brush, e.Bounds.Width / ItemBoxWidth + 5 * ItemMargin, e.Bounds.Y);
 		}	
 	}
 }

@@ -96,7 +96,7 @@ namespace TelnetSamples
         {
             if (!_exception)
             {
-                if (tsbLogin.Visible)
+                if (!tsbLogin.Visible)
                 {
                     Disconnect();
                     // Pumps messages every 50 ms so events raised on the UI thread can run; it
