@@ -4,7 +4,7 @@ using ComponentPro.IO;
 using System.Threading;
 using ComponentPro.ComponentModel.Resources;
 using ComponentPro.Net.Shared.Resources;
-using ComponentPro.Net.Terminal;
+using ComponentPro.Net.Shell;
 
 #endregion
 
@@ -17,8 +17,8 @@ namespace ComponentPro.Net.Terminal
     /// </summary>
     internal class TelnetShell : TerminalShell
     {
-        internal TelnetShell(c_Y connection, TelnetClient client)
-            : base(new c_DSA(connection, client), client)
+        internal TelnetShell(TelnetSessionContext connection, TelnetClient client)
+            : base(new TelnetShellChannel(connection, client), client)
         {
             // The shell takes its timeout from the client.
             Timeout = client.Timeout;
